@@ -21,6 +21,7 @@ namespace PortPingTool
         {
             InitializeComponent();
             lblResult.ForeColor = SystemColors.ControlText;
+            TopMost = chkTopMost.Checked;
         }
 
         private async void btnPing_Click(object sender, EventArgs e)
