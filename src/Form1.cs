@@ -41,16 +41,17 @@ namespace PortPingTool
                 txtPingResults.Clear();
                 pingResults.Clear();
                 cts = new CancellationTokenSource();
+                var token = cts.Token;
                 
                 try
                 {
-                    while (!cts.Token.IsCancellationRequested)
+                    while (!token.IsCancellationRequested)
                     {
                         await PerformSinglePing();
                         // The token is passed to the delay but not to the ping, so a stop request
                         // takes effect after the current ping finishes, which can take up to 2
                         // seconds.
-                        await Task.Delay(1000, cts.Token); // Wait 1 second between pings
+                        await Task.Delay(1000, token); // Wait 1 second between pings
                     }
                 }
                 catch (TaskCanceledException)
@@ -88,7 +89,7 @@ namespace PortPingTool
                 return;
             }
 
-            if (!chkContinuousPing.Checked)
+            if (!isContinuousPingRunning)
             {
                 btnPing.Enabled = false;
             }
@@ -116,9 +117,9 @@ namespace PortPingTool
             }
             finally
             {
-                // In continuous mode the button is never disabled, so it stays clickable and acts
-                // as the stop button.
-                if (!chkContinuousPing.Checked || !isContinuousPingRunning)
+                // During a continuous run the button is never disabled, so it stays clickable and
+                // acts as the stop button, even if 持续Ping is unticked meanwhile.
+                if (!isContinuousPingRunning)
                 {
                     btnPing.Enabled = true;
                     btnPing.Text = "PING";

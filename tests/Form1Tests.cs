@@ -123,6 +123,26 @@ namespace PortPingTool.Tests
                     listener.AcceptTcpClient().Dispose();
                 Pump(1500);
                 Assert.False(listener.Pending());
+
+                // Stop and start again while a check is in flight: only one loop may go on.
+                var log = Get<TextBox>(form, "txtPingResults");
+                button.PerformClick();
+                button.PerformClick();
+                button.PerformClick();
+                Pump(2500);
+                Assert.InRange(log.Lines.Count(line => line.Contains("连接成功")), 2, 4);
+
+                // Unticking 持续Ping during a run leaves the button as the stop button.
+                continuous.Checked = false;
+                Pump(1500);
+                Assert.Equal("停止", button.Text);
+                button.PerformClick();
+                Assert.Equal("PING", button.Text);
+                Pump(1500);
+                while (listener.Pending())
+                    listener.AcceptTcpClient().Dispose();
+                Pump(1500);
+                Assert.False(listener.Pending());
                 listener.Stop();
             }
         }
