@@ -112,6 +112,15 @@ namespace PortPingTool.Tests
                 var listener = Listen(IPAddress.Loopback);
                 Get<TextBox>(form, "txtTarget").Text = $"127.0.0.1:{Port(listener)}";
                 var button = Get<Button>(form, "btnPing");
+                // After a stop: lets a check in flight connect, takes its connections, then expects no more.
+                void AssertNoMoreChecks()
+                {
+                    Pump(1500);
+                    while (listener.Pending())
+                        listener.AcceptTcpClient().Dispose();
+                    Pump(1500);
+                    Assert.False(listener.Pending());
+                }
                 button.PerformClick();
                 Assert.Equal("停止", button.Text);
                 Pump(2500);
@@ -119,10 +128,7 @@ namespace PortPingTool.Tests
 
                 button.PerformClick();
                 Assert.Equal("PING", button.Text);
-                while (listener.Pending())
-                    listener.AcceptTcpClient().Dispose();
-                Pump(1500);
-                Assert.False(listener.Pending());
+                AssertNoMoreChecks();
 
                 // Stop and start again while a check is in flight: only one loop may go on.
                 var log = Get<TextBox>(form, "txtPingResults");
@@ -138,11 +144,7 @@ namespace PortPingTool.Tests
                 Assert.Equal("停止", button.Text);
                 button.PerformClick();
                 Assert.Equal("PING", button.Text);
-                Pump(1500);
-                while (listener.Pending())
-                    listener.AcceptTcpClient().Dispose();
-                Pump(1500);
-                Assert.False(listener.Pending());
+                AssertNoMoreChecks();
                 listener.Stop();
             }
         }
