@@ -112,6 +112,7 @@ namespace PortPingTool.Tests
                 var listener = Listen(IPAddress.Loopback);
                 Get<TextBox>(form, "txtTarget").Text = $"127.0.0.1:{Port(listener)}";
                 var button = Get<Button>(form, "btnPing");
+                var log = Get<TextBox>(form, "txtPingResults");
                 // After a stop: lets a check in flight connect, takes its connections, then expects no more.
                 void AssertNoMoreChecks()
                 {
@@ -124,14 +125,13 @@ namespace PortPingTool.Tests
                 button.PerformClick();
                 Assert.Equal("停止", button.Text);
                 Pump(2500);
-                Assert.True(Get<TextBox>(form, "txtPingResults").Lines.Count(line => line.Contains("连接成功")) >= 2);
+                Assert.True(log.Lines.Count(line => line.Contains("连接成功")) >= 2);
 
                 button.PerformClick();
                 Assert.Equal("PING", button.Text);
                 AssertNoMoreChecks();
 
                 // Stop and start again while a check is in flight: only one loop may go on.
-                var log = Get<TextBox>(form, "txtPingResults");
                 button.PerformClick();
                 button.PerformClick();
                 button.PerformClick();
